@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuabeNix.Service;
-using QuabeNix.Windows;
 
 namespace QuabeNix.ZALVOTODeploy
 {

@@ -163,7 +163,7 @@ namespace QuabeNix.ZALVOTODeploy
             : base(TimeSpan.FromSeconds(1.5))
         {
             SharingSettings.Current.StartTesting(true);
-            License.ProductLicense.Current.LicenseChanged.Published+=this.LicenseChanged_Published;
+            QuabeNix.License.ProductLicense.Current.LicenseChanged.Published+=this.LicenseChanged_Published;
         }
 
         private void LicenseChanged_Published()

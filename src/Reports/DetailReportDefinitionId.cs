@@ -1,0 +1,8 @@
+using QuabeNix.Data;
+
+namespace QuabeNix.ZALVOTODeploy.Reports
+{
+    public sealed class DetailReportDefinitionId : RowId
+    {
+    }
+}

@@ -1,0 +1,25 @@
+-- The database schema, run once on a new file (see DatabaseManager.UpdateSchema).
+create table Settings (Name text primary key, Value text);
+create table Stats (StatsId integer primary key, Kind text not null, Time datetime not null, Data text);
+
+create table Credentials (UserId integer primary key, UserName text not null, Password text, IsDefault boolean not null default 0);
+create table TargetFilters (TargetFilterId integer primary key, IsInclude boolean not null default 1, Pattern text not null);
+
+-- Kind: Local (made in the console), Library (from the package library) or AutoDeploy (the local copy of an approved library version)
+create table Packages (PackageId integer primary key, Name text not null, Path text, PackageDefinitionId integer, RunAs text, Kind text not null default 'Local');
+create table PackageDefinitions (PackageDefinitionId integer primary key, Timeout integer, CopyMode text, ScanAfterDeployment boolean, InventoryScanProfileId integer);
+create table PackageSteps (PackageStepId integer primary key, PackageDefinitionId integer not null, Position integer not null, Type text not null default 'Install',
+  Title text, IsEnabled boolean not null default 1, File text, Parameters text, SuccessCodes text not null default '0', NestedPackageId integer);
+
+create table Deployments (DeploymentId integer primary key, PackageId integer, PackageDefinitionId integer, PackageName text, PackagePath text,
+  ScheduleId integer, UserId integer, RunAs text, SendNotify integer, IsRetryDeployment boolean not null default 0,
+  Status text not null default 'Pending', Created datetime, Started datetime, Finished datetime, Modified datetime);
+create table DeploymentComputers (DeploymentComputerId integer primary key, DeploymentId integer not null, Name text not null, Stage text not null default 'Ready',
+  Error text, Started datetime, Ended datetime, IsReconnecting boolean not null default 0);
+create table DeploymentComputerSteps (DeploymentComputerStepId integer primary key, DeploymentComputerId integer not null, Number text, Title text,
+  ReturnCode integer, Started datetime, Finished datetime, Error text, IsFailed boolean, OutputFile text, CopyBytesPerSecond integer,
+  CopyPercent integer, Note text, NestedPackageId integer);
+create table DeploymentNestedPackages (DeploymentId integer not null, NestedPackageId integer not null, unique (DeploymentId, NestedPackageId));
+create table ComputerOperatingSystems (Name text primary key, Version text, Architecture integer, Type integer);
+
+create table ScheduleComputers (ScheduleComputerId integer primary key, ScheduleId integer not null, Name text not null, SuccessCount integer, FailCount integer);

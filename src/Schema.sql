@@ -23,3 +23,19 @@ create table DeploymentNestedPackages (DeploymentId integer not null, NestedPack
 create table ComputerOperatingSystems (Name text primary key, Version text, Architecture integer, Type integer);
 
 create table ScheduleComputers (ScheduleComputerId integer primary key, ScheduleId integer not null, Name text not null, SuccessCount integer, FailCount integer);
+
+-- Schedules
+
+-- Notification mail
+
+-- Inventory
+
+-- Retry queue
+
+-- Package library
+
+-- Shared packages
+
+-- Spiceworks
+
+-- Package files and variables

@@ -37,5 +37,7 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 -- Shared packages
 
 -- Spiceworks
+create table SpiceworksGroups (SpiceworksGroupId integer primary key, CollectionId integer not null unique, Name text);
+create table SpiceworksComputers (SpiceworksComputerId integer primary key, CollectionId integer not null, Name text not null);
 
 -- Package files and variables

@@ -2,6 +2,16 @@ namespace QuabeNix.ZALVOTODeploy.Spiceworks
 {
     public sealed class SpiceworksComputer
     {
-        public static int Count() { throw new System.NotImplementedException("Spiceworks sync: SpiceworksCacheThread fills the local cache of Spiceworks groups and computers"); }
+        public SpiceworksComputer(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public static int Count()
+        {
+            return SpiceworksComputerDataManager.Current.GetCount();
+        }
     }
 }

@@ -46,6 +46,10 @@ namespace QuabeNix.ZALVOTODeploy
             Created = row.Get<DateTime?>("Created") ?? DateTime.MinValue;
         }
 
+        private Deployment()
+        {
+        }
+
         public DeploymentId Id { get; private set; }
 
         public PackageId PackageId { get; private set; }
@@ -109,19 +113,45 @@ namespace QuabeNix.ZALVOTODeploy
             return OpenAll("select * from Deployments where PackageId = @0", packageId);
         }
 
+        /// <summary>
+        /// The schedule's computers; when computers are given, only those that are among them.
+        /// </summary>
         public static IEnumerable<TargetComputer> GetDeploymentComputers(Schedule schedule, IEnumerable<TargetComputer> computers)
         {
-            throw new NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command");
+            var targets = ScheduleComputer.OpenAll(schedule.Id, null).Keys.Select(item => new TargetComputer(item));
+            return (computers == null ? targets : targets.Intersect(computers)).ToList();
         }
 
         public static Deployment Create(Schedule schedule, PackageId packageId, IEnumerable<TargetComputer> computers)
         {
-            throw new NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command");
+            var package = Package.Open(packageId);
+            var deployment = new Deployment { PackageId = packageId, PackageDefinitionId = package.PackageDefinitionId, PackageName = package.Name, PackagePath = package.Path, ScheduleId = schedule.Id };
+            deployment._targets.AddRange(computers);
+            return deployment;
         }
 
+        /// <summary>
+        /// Stores a new deployment as pending, with its own copy of the package's definition.
+        /// </summary>
         public void Save()
         {
-            throw new NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command");
+            using (var connection = DatabaseManager.Current.Connect())
+            using (var transaction = connection.BeginTransaction())
+            {
+                connection.Execute("insert into PackageDefinitions (Timeout, CopyMode, ScanAfterDeployment, InventoryScanProfileId) select Timeout, CopyMode, ScanAfterDeployment, InventoryScanProfileId from PackageDefinitions where PackageDefinitionId = @0", PackageDefinitionId);
+                var definitionId = ((int) connection.GetLastInsertLong()).AsRowId<PackageDefinitionId>();
+                connection.Execute("insert into PackageSteps (PackageDefinitionId, Position, Type, Title, IsEnabled, File, Parameters, SuccessCodes, NestedPackageId) select @1, Position, Type, Title, IsEnabled, File, Parameters, SuccessCodes, NestedPackageId from PackageSteps where PackageDefinitionId = @0", PackageDefinitionId, definitionId);
+                PackageDefinitionId = definitionId;
+                Created = DateTime.Now;
+                connection.Insert("Deployments", "PackageId, PackageDefinitionId, PackageName, PackagePath, ScheduleId, Status, Created", PackageId, PackageDefinitionId, PackageName, PackagePath, ScheduleId, DeploymentStatus.Pending, Created);
+                Id = ((int) connection.GetLastInsertLong()).AsRowId<DeploymentId>();
+                foreach (var target in _targets)
+                {
+                    connection.Insert("DeploymentComputers", "DeploymentId, Name", Id, target.Name);
+                    DeploymentComputer.Inserted.Publish(((int) connection.GetLastInsertLong()).AsRowId<DeploymentComputerId>());
+                }
+                transaction.Commit();
+            }
         }
 
         /// <summary>

@@ -4,7 +4,13 @@ namespace QuabeNix.ZALVOTODeploy
 {
     public sealed class ScheduleDataManager
     {
-        public static ScheduleDataManager Current { get { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); } }
+        private static readonly ScheduleDataManager _current = new ScheduleDataManager();
+
+        public static ScheduleDataManager Current
+        {
+            get { return _current; }
+        }
+
         public void StartHeartbeatSchedules(IEnumerable<TargetComputer> computers) { throw new System.NotImplementedException("Inventory integration: scan after deployment, wake offline targets, heartbeat schedules, refresh notices, sibling thread"); }
     }
 }

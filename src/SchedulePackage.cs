@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using QuabeNix.Data;
 using QuabeNix.ZALVOTODeploy.Packages;
 
@@ -7,12 +9,48 @@ namespace QuabeNix.ZALVOTODeploy
     {
     }
 
+    /// <summary>
+    /// A package of a schedule (SchedulePackages), deployed in the order of Position.
+    /// </summary>
     public class SchedulePackage
     {
-        public static Publisher<SchedulePackageId> Inserted { get { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); } }
-        public static Publisher<SchedulePackageId> Updated { get { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); } }
-        public static SchedulePackageDataManager DataManager { get { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); } }
-        public SchedulePackageId Id { get { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); } }
-        public Package OpenPackage() { throw new System.NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command"); }
+        private static readonly Publisher<SchedulePackageId> _inserted = new Publisher<SchedulePackageId>();
+        private static readonly Publisher<SchedulePackageId> _updated = new Publisher<SchedulePackageId>();
+        private static readonly SchedulePackageDataManager _dataManager = new SchedulePackageDataManager();
+        private PackageId _packageId;
+
+        public static Publisher<SchedulePackageId> Inserted
+        {
+            get { return _inserted; }
+        }
+
+        public static Publisher<SchedulePackageId> Updated
+        {
+            get { return _updated; }
+        }
+
+        public static SchedulePackageDataManager DataManager
+        {
+            get { return _dataManager; }
+        }
+
+        public SchedulePackageId Id { get; private set; }
+
+        /// <summary>
+        /// Null when the package is gone.
+        /// </summary>
+        public Package OpenPackage()
+        {
+            return Package.Open(_packageId);
+        }
+
+        internal static IEnumerable<SchedulePackage> OpenAll(ScheduleId scheduleId)
+        {
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                return connection.Query("select SchedulePackageId, PackageId from SchedulePackages where ScheduleId = @0 order by Position, SchedulePackageId", scheduleId)
+                    .Select(row => new SchedulePackage { Id = row.Get<SchedulePackageId>("SchedulePackageId"), _packageId = row.Get<PackageId>("PackageId") }).ToList();
+            }
+        }
     }
 }

@@ -25,6 +25,10 @@ create table ComputerOperatingSystems (Name text primary key, Version text, Arch
 create table ScheduleComputers (ScheduleComputerId integer primary key, ScheduleId integer not null, Name text not null, SuccessCount integer, FailCount integer);
 
 -- Schedules
+create table Schedules (ScheduleId integer primary key, Name text, LastError text);
+-- Kind: Once (at StartTime), Repeat (at StartTime and every Interval 'd.hh:mm:ss' after it) or Heartbeat (no time)
+create table ScheduleTriggers (ScheduleTriggerId integer primary key, ScheduleId integer not null, Kind text not null default 'Once', StartTime datetime, Interval text);
+create table SchedulePackages (SchedulePackageId integer primary key, ScheduleId integer not null, PackageId integer, Position integer not null default 0);
 
 -- Notification mail
 

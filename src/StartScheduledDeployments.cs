@@ -132,7 +132,7 @@ namespace QuabeNix.ZALVOTODeploy
             }
         }
 
-        private static void StartSchedule([NotNull] Schedule schedule)
+        internal static void StartSchedule([NotNull] Schedule schedule)
         {
             if(ProductLicense.Current.IsFreeMode)
             {

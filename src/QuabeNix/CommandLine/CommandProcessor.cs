@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using QuabeNix.Data;
+using QuabeNix.License;
 using QuabeNix.ZALVOTODeploy;
 
 namespace QuabeNix.CommandLine
@@ -80,9 +82,41 @@ namespace QuabeNix.CommandLine
             return 0;
         }
 
+        /// <summary>
+        /// Queues the schedule's deployments now, as when its trigger is due.
+        /// </summary>
         private static int StartSchedule(Dictionary<string, string> parameters)
         {
-            throw new NotImplementedException("Schedules: start scheduled deployments when a trigger is due, and the StartSchedule command");
+            DatabaseSettings.Initialize(string.Empty);
+            if (DatabaseManager.Current.IsNotReady)
+            {
+                Console.Error.WriteLine("The database is not ready.");
+                return 1;
+            }
+            int id;
+            var schedule = int.TryParse(parameters.GetValue("ScheduleId"), out id) ? Schedule.Open(id.AsRowId<ScheduleId>()) : null;
+            if (schedule == null)
+            {
+                Console.Error.WriteLine("There is no schedule {0}.".FormatWith(parameters.GetValue("ScheduleId")));
+                return 1;
+            }
+            StartScheduledDeployments.StartSchedule(schedule);
+            if (ProductLicense.Current.IsFreeMode)
+            {
+                Console.Error.WriteLine("Schedules are refused in free mode.");
+                return 1;
+            }
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                var error = connection.QueryString("select LastError from Schedules where ScheduleId = @0", schedule.Id);
+                if (error != null)
+                {
+                    Console.Error.WriteLine(error);
+                    return 1;
+                }
+            }
+            Console.WriteLine("The deployments of schedule {0} are queued.".FormatWith(id));
+            return 0;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using QuabeNix.CommandLine;
 using QuabeNix.Data;
@@ -80,7 +81,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Assert.Equal(1, StartSchedule("1"));
             Assert.Equal("1", Count("PackageDefinitions"));
             License(AALicenseMode.Pro);
-            Assert.Equal(0, StartSchedule("1"));
+            Assert.Equal(0, typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { "schedule=1" } }));
             Assert.Equal("2", Count("Deployments where Status = 'Pending'"));
             Assert.Null(Value("select LastError from Schedules"));
         }

@@ -30,6 +30,11 @@ namespace QuabeNix.CommandLine
 
         public static int Execute(string[] args)
         {
+            // The legacy "schedule=N" form names no command; Program turns it into "-ScheduleId N".
+            if (args.Length > 0 && args[0].EqualsIgnoreCase("-ScheduleId"))
+            {
+                args = new[] { "StartSchedule" }.Concat(args).ToArray();
+            }
             if (args.Length == 0 || !Commands.ContainsKey(args[0]))
             {
                 Console.Error.WriteLine("Commands:");

@@ -39,3 +39,7 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 -- Spiceworks
 
 -- Package files and variables
+create table FileDetails (FileDetailId integer primary key, FilePath text not null unique, FileExists boolean, FileSize integer, FileModified datetime,
+  FileVersion text, NeedsExistsRefresh boolean not null default 1, NeedsDetailsRefresh boolean not null default 1);
+create table SystemVariables (SystemVariableId integer primary key, Name text not null unique collate nocase, Value text);
+create table CustomVariables (CustomVariableId integer primary key, Name text not null unique collate nocase, Value text);

@@ -39,7 +39,7 @@ namespace QuabeNix.ZALVOTODeploy
             PerformanceSettings.Current.PropertyChanged.Published += CopyModeChanged;
             RepositorySettings.Current.PropertyChanged.Published += RepositorySettingsChanged;
             RepositoryWatcher.IncludeSubdirectories = true;
-            RepositoryWatcher.NotifyFilter = NotifyFilters.LastWrite;
+            RepositoryWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
             RepositoryWatcher.Created += RepositoryFileChanged;
             RepositoryWatcher.Changed += RepositoryFileChanged;
             RepositoryWatcher.Deleted += RepositoryFileChanged;

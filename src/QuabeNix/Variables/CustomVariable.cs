@@ -6,10 +6,24 @@ namespace QuabeNix.Variables
     {
     }
 
+    /// <summary>
+    /// A variable of the user (CustomVariables), used in paths as $(Name).
+    /// </summary>
     public sealed class CustomVariable
     {
-        public static Publisher<CustomVariableId> Inserted { get { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); } }
-        public static Publisher<CustomVariableId> Updated { get { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); } }
-        public static CustomVariable Open(CustomVariableId id) { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); }
+        public static Publisher<CustomVariableId> Inserted { get; } = new Publisher<CustomVariableId>();
+
+        public static Publisher<CustomVariableId> Updated { get; } = new Publisher<CustomVariableId>();
+
+        public string Name { get; private set; }
+
+        public static CustomVariable Open(CustomVariableId id)
+        {
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                var name = connection.QueryString("select Name from CustomVariables where CustomVariableId = @0", id);
+                return name == null ? null : new CustomVariable { Name = name };
+            }
+        }
     }
 }

@@ -6,10 +6,24 @@ namespace QuabeNix.Variables
     {
     }
 
+    /// <summary>
+    /// A variable of the product (SystemVariables), used in paths as $(Name).
+    /// </summary>
     public sealed class SystemVariable
     {
-        public static Publisher<SystemVariableId> Inserted { get { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); } }
-        public static Publisher<SystemVariableId> Updated { get { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); } }
-        public static SystemVariable Open(SystemVariableId id) { throw new System.NotImplementedException("Package files and the repository: FileDetailsRefresh and RepositoryTestThread"); }
+        public static Publisher<SystemVariableId> Inserted { get; } = new Publisher<SystemVariableId>();
+
+        public static Publisher<SystemVariableId> Updated { get; } = new Publisher<SystemVariableId>();
+
+        public string Name { get; private set; }
+
+        public static SystemVariable Open(SystemVariableId id)
+        {
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                var name = connection.QueryString("select Name from SystemVariables where SystemVariableId = @0", id);
+                return name == null ? null : new SystemVariable { Name = name };
+            }
+        }
     }
 }

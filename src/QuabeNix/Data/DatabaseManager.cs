@@ -63,7 +63,6 @@ namespace QuabeNix.Data
         {
             using (var connection = Connect())
             {
-                connection.Execute("pragma journal_mode = wal");
                 using (var transaction = connection.BeginTransaction())
                 {
                     if (connection.QueryInt("pragma user_version") != 0)

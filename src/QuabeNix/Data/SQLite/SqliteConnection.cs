@@ -24,7 +24,7 @@ namespace QuabeNix.Data.SQLite
         private SqliteConnection(string fileName)
         {
             _fileName = fileName;
-            _connection = new Mono.Data.Sqlite.SqliteConnection("Data Source={0};Default Timeout=30".FormatWith(fileName));
+            _connection = new Mono.Data.Sqlite.SqliteConnection("Data Source={0};Default Timeout=30;Journal Mode=WAL".FormatWith(fileName));
             Run(() => { _connection.Open(); return 0; });
         }
 

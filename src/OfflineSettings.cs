@@ -9,6 +9,7 @@ namespace QuabeNix.ZALVOTODeploy
     {
         public static readonly Setting<bool> UsePingSetting = new Setting<bool>(typeof(OfflineSettings), "UsePing", true);
         public static readonly Setting<bool> TryWolSetting = new Setting<bool>(typeof(OfflineSettings), "TryWol", false);
+        public static readonly Setting<int> RetryQueueDaysSetting = new Setting<int>(typeof(OfflineSettings), "RetryQueueDays", 7);
 
         private static readonly OfflineSettings _current = new OfflineSettings();
 
@@ -33,6 +34,12 @@ namespace QuabeNix.ZALVOTODeploy
         {
             get { return Get(TryWolSetting); }
             set { Set(TryWolSetting, value); }
+        }
+
+        public int RetryQueueDays
+        {
+            get { return Get(RetryQueueDaysSetting); }
+            set { Set(RetryQueueDaysSetting, value); }
         }
     }
 }

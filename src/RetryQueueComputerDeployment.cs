@@ -1,13 +1,42 @@
+using QuabeNix.Net;
 using QuabeNix.Remote;
 
 namespace QuabeNix.ZALVOTODeploy
 {
+    /// <summary>
+    /// A try of the computer: a runner without steps that fails as offline without a ping answer.
+    /// </summary>
     public sealed class RetryQueueComputerDeployment
     {
-        public RetryQueueComputerDeployment(RetryQueuePackage package) { throw new System.NotImplementedException("Retry queue: offline targets are retried when they come back"); }
-        public RetryQueuePackage RetryPackage { get { throw new System.NotImplementedException("Retry queue: offline targets are retried when they come back"); } }
-        public RemoteRunner Runner { get { throw new System.NotImplementedException("Retry queue: offline targets are retried when they come back"); } }
-        public EventHandlerPublisher Finished { get { throw new System.NotImplementedException("Retry queue: offline targets are retried when they come back"); } }
-        public void Start() { throw new System.NotImplementedException("Retry queue: offline targets are retried when they come back"); }
+        public RetryQueueComputerDeployment(RetryQueuePackage package)
+        {
+            RetryPackage = package;
+            Finished = new EventHandlerPublisher();
+            var settings = new RemoteRunnerSettings(DeploymentSettings.TargetServiceName, "Retry queue");
+            settings.ComputerName = RetryQueueComputer.Open(package.RetryQueueComputerId).Name;
+            Runner = new RemoteRunner(settings);
+            Runner.Starting += (sender, e) =>
+            {
+                if (!Network.TryPing(Runner.ComputerName, 2000))
+                {
+                    throw new OfflinePolicyException();
+                }
+            };
+        }
+
+        public RetryQueuePackage RetryPackage { get; private set; }
+
+        public RemoteRunner Runner { get; private set; }
+
+        public EventHandlerPublisher Finished { get; private set; }
+
+        public void Start()
+        {
+            Threads.StartBackgroundThread(() =>
+            {
+                Runner.Process();
+                Finished.Publish(this);
+            }, "Retry " + Runner.ComputerName);
+        }
     }
 }

@@ -31,6 +31,9 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 -- Inventory
 
 -- Retry queue
+create table RetryQueueComputers (RetryQueueComputerId integer primary key, Name text not null unique collate nocase, LastTry datetime);
+create table RetryQueuePackages (RetryQueuePackageId integer primary key, RetryQueueComputerId integer not null, PackageId integer, DeploymentId integer,
+  Created datetime not null, IsRunning boolean not null default 0);
 
 -- Package library
 

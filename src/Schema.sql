@@ -35,6 +35,9 @@ create table SchedulePackages (SchedulePackageId integer primary key, ScheduleId
 -- Inventory
 
 -- Retry queue
+create table RetryQueueComputers (RetryQueueComputerId integer primary key, Name text not null unique collate nocase, LastTry datetime);
+create table RetryQueuePackages (RetryQueuePackageId integer primary key, RetryQueueComputerId integer not null, PackageId integer, DeploymentId integer,
+  Created datetime not null, IsRunning boolean not null default 0);
 
 -- Package library
 

@@ -45,7 +45,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Pass(Create<DeploymentStart>());
             WaitFor(() =>
             {
-                try { Pass(DeploymentRun.Current); } catch (NotImplementedException) { } // TEMP until the retry queue lands
+                Pass(DeploymentRun.Current);
                 (eachPass ?? (() => { }))();
                 return Value("select count(*) from Deployments where Status in ('Pending', 'Running')") == "0";
             }, 60);

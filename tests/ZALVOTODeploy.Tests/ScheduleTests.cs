@@ -33,19 +33,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Assert.Equal("localhost 127.0.0.1 localhost 127.0.0.1", Value("select group_concat(Name, ' ') from DeploymentComputers"));
             Assert.Equal("3", Count("PackageSteps"));
             Assert.Null(Value("select LastError from Schedules"));
-            Pass(Create<DeploymentStart>());
-            WaitFor(() =>
-            {
-                // The loop logs this (RetryQueue).
-                try
-                {
-                    Pass(DeploymentRun.Current);
-                }
-                catch (NotImplementedException)
-                {
-                }
-                return Count("Deployments where Status = 'Finished'") == "2";
-            });
+            DeploymentTests.RunAll();
             Assert.Equal("2 2", Value("select group_concat(SuccessCount, ' ') from ScheduleComputers"));
             Thread.Sleep(2000);
             Pass(thread);

@@ -27,6 +27,11 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 -- Schedules
 
 -- Notification mail
+-- The mail a finished deployment sends when its SendNotify names a row; recipient lists are separated by commas
+create table DetailReportDefinitions (DetailReportDefinitionId integer primary key, Recipients text, CcRecipients text, BccRecipients text,
+  Subject text, EmailBody text, FileFormat text not null default 'Pdf', SendOnlyOnChange boolean not null default 0,
+  DoNotSendForRetryQueue boolean not null default 0, ComputerFilter text not null default 'All', ComputerSort text not null default 'None',
+  ComputerSortAscending boolean not null default 1);
 
 -- Inventory
 

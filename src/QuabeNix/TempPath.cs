@@ -1,8 +1,22 @@
+using System.IO;
+
 namespace QuabeNix
 {
     public sealed class TempPath
     {
-        public static TempPath Current { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
-        public string GetTempPath { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
+        private static readonly TempPath _current = new TempPath();
+
+        public static TempPath Current
+        {
+            get { return _current; }
+        }
+
+        /// <summary>
+        /// The system's temporary folder, without a trailing separator.
+        /// </summary>
+        public string GetTempPath
+        {
+            get { return Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar); }
+        }
     }
 }

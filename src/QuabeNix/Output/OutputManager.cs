@@ -4,7 +4,20 @@ namespace QuabeNix.Output
 {
     public sealed class OutputManager
     {
-        public static OutputManager Current { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
-        public Margins Margins { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
+        private static readonly OutputManager _current = new OutputManager();
+        private readonly Margins _margins = new Margins();
+
+        public static OutputManager Current
+        {
+            get { return _current; }
+        }
+
+        /// <summary>
+        /// The page margins of printed and exported reports.
+        /// </summary>
+        public Margins Margins
+        {
+            get { return _margins; }
+        }
     }
 }

@@ -1,8 +1,25 @@
+using QuabeNix.Data;
+
 namespace QuabeNix.Preferences
 {
-    public sealed class PrintingSettings
+    public sealed class PrintingSettings : SettingsBase
     {
-        public static PrintingSettings Current { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
-        public bool IsInColor { get { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
+        public static readonly Setting<bool> IsInColorSetting = new Setting<bool>(typeof(PrintingSettings), "IsInColor", true);
+
+        private static readonly PrintingSettings _current = new PrintingSettings();
+
+        public static PrintingSettings Current
+        {
+            get { return _current; }
+        }
+
+        /// <summary>
+        /// Whether reports are printed and exported in colour.
+        /// </summary>
+        public bool IsInColor
+        {
+            get { return Get(IsInColorSetting); }
+            set { Set(IsInColorSetting, value); }
+        }
     }
 }

@@ -1,9 +1,24 @@
+using System.Linq;
+using QuabeNix.Data;
 using QuabeNix.ZALVOTODeploy.Reports;
 
 namespace QuabeNix.Reports
 {
-    public class DetailReportDefinition
+    /// <summary>
+    /// A stored report definition (DetailReportDefinitions); the only kind stored is the deployment
+    /// notification.
+    /// </summary>
+    public abstract class DetailReportDefinition
     {
-        public static DetailReportDefinition Open(DetailReportDefinitionId id) { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); }
+        /// <summary>
+        /// Null when there is no such definition.
+        /// </summary>
+        public static DetailReportDefinition Open(DetailReportDefinitionId id)
+        {
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                return connection.Query("select * from DetailReportDefinitions where DetailReportDefinitionId = @0", id).Select(row => new DeploymentDetailReportNotificationDefinition(row)).FirstOrDefault();
+            }
+        }
     }
 }

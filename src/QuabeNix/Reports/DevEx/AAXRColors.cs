@@ -1,7 +1,10 @@
 namespace QuabeNix.Reports.DevEx
 {
+    /// <summary>
+    /// The colours of the reports (the plain-text exports of the report stand-in have none).
+    /// </summary>
     public static class AAXRColors
     {
-        public static bool IsInColor { set { throw new System.NotImplementedException("Deployment notification mail: DeploymentNotify and Notification send the report of a finished deployment"); } }
+        public static bool IsInColor { get; set; }
     }
 }

@@ -1,12 +1,32 @@
 using System;
+using QuabeNix.Diagnostics;
 using QuabeNix.Service;
 using QuabeNix.ZALVOTODeploy.Integration;
 
 namespace QuabeNix.Integration
 {
+    /// <summary>
+    /// Keeps the installation's facts current while the service runs (the sibling installed,
+    /// removed or upgraded), and logs them when they change.
+    /// </summary>
     public abstract class ZALVOTOSiblingThreadBase : ServiceThread
     {
-        protected ZALVOTOSiblingThreadBase(ZALVOTOInventoryInstallation installation) : base(TimeSpan.FromMinutes(1)) { throw new System.NotImplementedException("Inventory integration: scan after deployment, wake offline targets, heartbeat schedules, refresh notices, sibling thread"); }
-        protected override void Execute() { throw new System.NotImplementedException("Inventory integration: scan after deployment, wake offline targets, heartbeat schedules, refresh notices, sibling thread"); }
+        private readonly ZALVOTOInventoryInstallation _installation;
+
+        protected ZALVOTOSiblingThreadBase(ZALVOTOInventoryInstallation installation) : base(TimeSpan.FromSeconds(10))
+        {
+            _installation = installation;
+            Log.Current.Info("ZALVOTO Inventory: " + installation);
+        }
+
+        protected override void Execute()
+        {
+            var before = _installation.ToString();
+            _installation.Refresh();
+            if (_installation.ToString() != before)
+            {
+                Log.Current.Info("ZALVOTO Inventory: " + _installation);
+            }
+        }
     }
 }

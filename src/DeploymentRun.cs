@@ -103,6 +103,7 @@ namespace QuabeNix.ZALVOTODeploy
             WolThread.GetFinished().ForEach(item =>
             {
                 Log.Current.Debug("Moving computer from _waking to _queued {0} ({1})", item.EffectiveHostName, item.Deployment.Deployment.Id);
+                _runningComputers.Remove(item.Target);
                 _queuedComputers[item.Target].Add(item);
             });
 

@@ -191,6 +191,20 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         }
 
         [Fact]
+        public void AWakeEndedBeforeDeploymentRunSawItDoesNotHoldTheTarget()
+        {
+            License(AALicenseMode.Pro);
+            OfflineSettings.Current.TryWol = true;
+            var deployment = Queue(Package("echo hello"), "off.invalid");
+            Pass(Create<DeploymentStart>());
+            Pass(DeploymentRun.Current);
+            WaitFor(() => WolThread.GetPendingAndRunning().Count == 1);
+            Pass(Create<WolThread>());
+            RunAll();
+            Assert.StartsWith("OfflinePolicyException", Computer(deployment, "off.invalid", "Error"));
+        }
+
+        [Fact]
         public void FreeModeRunsOnlyTheFirstInstallStep()
         {
             var definition = Package("echo one", "echo two");

@@ -16,8 +16,9 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             RunDeployments();
             Assert.Equal("off.invalid5", Queued());
 
-            OfflineSettings.Current.UsePing = false;
-            Deploy(5, "OFF.invalid");
+            // The computer answers again, under a name that differs only in case.
+            Sql("update RetryQueueComputers set Name = 'LOCALHOST'");
+            Deploy(5, "localhost");
             RunDeployments();
             Assert.Null(Queued());
         }

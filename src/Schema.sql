@@ -35,6 +35,9 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 -- Package library
 
 -- Shared packages
+alter table Packages add column IsShared boolean not null default 0;
+-- Source: the console's file; Modified: its last write time (ticks)
+create table SharedPackages (SharedPackageId integer primary key, Source text not null, Modified integer not null, Name text not null, Definition text);
 
 -- Spiceworks
 

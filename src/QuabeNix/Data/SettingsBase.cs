@@ -30,7 +30,8 @@ namespace QuabeNix.Data
             var text = stored is DBNull ? null : stored.AsString();
             using (var connection = DatabaseManager.Current.Connect())
             {
-                if (connection.QueryString("select Value from Settings where Name = @0", setting.Key) == text)
+                var old = connection.QueryString("select Value from Settings where Name = @0", setting.Key);
+                if (old == text || old == null && Equals(value, setting.DefaultValue))
                 {
                     return;
                 }

@@ -47,6 +47,9 @@ create table RetryQueuePackages (RetryQueuePackageId integer primary key, RetryQ
 -- Package library
 
 -- Shared packages
+alter table Packages add column IsShared boolean not null default 0;
+-- Source: the console's file; Modified: its last write time (ticks)
+create table SharedPackages (SharedPackageId integer primary key, Source text not null, Modified integer not null, Name text not null, Definition text);
 
 -- Spiceworks
 create table SpiceworksGroups (SpiceworksGroupId integer primary key, CollectionId integer not null unique, Name text);

@@ -28,6 +28,9 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             File.Delete(other);
             Pass(import);
             Assert.Null(Shared);
+            Current.IsSharing = false;
+            new SharedDatabaseExporter().Export();
+            Assert.False(File.Exists(Own));
         }
 
         [Fact]

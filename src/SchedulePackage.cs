@@ -48,8 +48,13 @@ namespace QuabeNix.ZALVOTODeploy
         {
             using (var connection = DatabaseManager.Current.Connect())
             {
-                return connection.Query("select SchedulePackageId, PackageId from SchedulePackages where ScheduleId = @0 order by Position, SchedulePackageId", scheduleId)
-                    .Select(row => new SchedulePackage { Id = row.Get<SchedulePackageId>("SchedulePackageId"), _packageId = row.Get<PackageId>("PackageId") }).ToList();
+                return connection.Query("select SchedulePackageId, PackageId, LibraryName from SchedulePackages where ScheduleId = @0 order by Position, SchedulePackageId", scheduleId).Select(row =>
+                {
+                    var item = row.IsNull("LibraryName") ? new SchedulePackage() : new Library.AutoDeploySchedulePackage();
+                    item.Id = row.Get<SchedulePackageId>("SchedulePackageId");
+                    item._packageId = row.Get<PackageId>("PackageId");
+                    return item;
+                }).ToList();
             }
         }
     }

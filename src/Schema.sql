@@ -37,6 +37,12 @@ create table SchedulePackages (SchedulePackageId integer primary key, ScheduleId
 -- Retry queue
 
 -- Package library
+create table PackageVersions (PackageVersionId integer primary key, Name text not null, Version text not null, Released datetime not null, IsCurrent boolean not null default 0);
+-- A version's Packages rows: Kind Library, and AutoDeploy once approved
+alter table Packages add column PackageVersionId integer;
+-- Auto deploy: LibraryName; approval sets CurrentVersionId and PackageId (the AutoDeploy row)
+alter table SchedulePackages add column LibraryName text;
+alter table SchedulePackages add column CurrentVersionId integer;
 
 -- Shared packages
 

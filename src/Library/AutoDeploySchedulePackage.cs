@@ -2,8 +2,14 @@ using QuabeNix.ZALVOTODeploy.Packages;
 
 namespace QuabeNix.ZALVOTODeploy.Library
 {
+    /// <summary>
+    /// A SchedulePackages row with a LibraryName (see PackageLibraryServer).
+    /// </summary>
     public sealed class AutoDeploySchedulePackage : SchedulePackage
     {
-        public PackageVersionId CurrentVersionId { get { throw new System.NotImplementedException("Package library and Auto Deploy: library updates, version approval, auto deploy schedules"); } }
+        public PackageVersionId CurrentVersionId
+        {
+            get { return DataManager.GetCurrentVersionId(Id); }
+        }
     }
 }

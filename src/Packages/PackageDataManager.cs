@@ -1,4 +1,3 @@
-using System;
 using QuabeNix.Data;
 
 namespace QuabeNix.ZALVOTODeploy.Packages
@@ -27,9 +26,15 @@ namespace QuabeNix.ZALVOTODeploy.Packages
             return GetCount("AutoDeploy");
         }
 
+        /// <summary>
+        /// The approved version's copy, or null.
+        /// </summary>
         public Package OpenAutoDeploy(PackageVersionId versionId)
         {
-            throw new NotImplementedException("Package library and Auto Deploy: library updates, version approval, auto deploy schedules");
+            using (var connection = DatabaseManager.Current.Connect())
+            {
+                return Package.Open(connection.QueryInt("select PackageId from Packages where Kind = @0 and PackageVersionId = @1", "AutoDeploy", versionId).AsRowId<PackageId>());
+            }
         }
 
         private static int GetCount(string kind)

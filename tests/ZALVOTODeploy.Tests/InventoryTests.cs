@@ -58,7 +58,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Invoke(refresh, "GetQueued");
             Package("true");
             Sql(@"update PackageDefinitions set ScanAfterDeployment = 1, InventoryScanProfileId = 4; insert into Schedules default values;
-                insert into ScheduleTriggers values (1, 1, 'Heartbeat', null, null); insert into SchedulePackages values (1, 1, 1, 0);
+                insert into ScheduleTriggers values (1, 1, 'Heartbeat', null, null); insert into SchedulePackages (ScheduleId, PackageId) values (1, 1);
                 insert into ScheduleComputers (ScheduleId, Name) values (1, 'localhost'), (1, '127.0.0.1')");
             Online("127.0.0.1");
             var heartbeat = Create<StartHeartbeatScheduledDeployments>();

@@ -195,13 +195,14 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         {
             License(AALicenseMode.Pro);
             OfflineSettings.Current.TryWol = true;
-            var deployment = Queue(Package("echo hello"), "off.invalid");
+            var name = Guid.NewGuid() + ".invalid";
+            var deployment = Queue(Package("echo hello"), name);
             Pass(Create<DeploymentStart>());
             Pass(DeploymentRun.Current);
-            WaitFor(() => WolThread.GetPendingAndRunning().Count == 1);
+            WaitFor(() => WolThread.GetPendingAndRunning().ContainsKey(new TargetComputer(name)));
             Pass(Create<WolThread>());
             RunAll();
-            Assert.StartsWith("OfflinePolicyException", Computer(deployment, "off.invalid", "Error"));
+            Assert.StartsWith("OfflinePolicyException", Computer(deployment, name, "Error"));
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         public override void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(ZALVOTOInventoryInstallation.KeyName);
+            ZALVOTOInventoryInstallation.Current.Refresh();
             base.Dispose();
         }
 

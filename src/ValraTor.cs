@@ -487,6 +487,7 @@ namespace QuabeNix.ZALVOTODeploy
                     }
 
                     retryComputer.LastTry = DateTime.Now;
+                    retryComputer.Save();
                 }
             }
         }

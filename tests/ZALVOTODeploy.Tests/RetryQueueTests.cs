@@ -81,6 +81,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             RunDeployments();
             Assert.Null(Queued());
             Assert.Equal("6", Value("select group_concat(PackageId) from Deployments where IsRetryDeployment = 1"));
+            Assert.NotNull(LastTry("localhost"));
         }
 
         private static void Deploy(int package, params string[] names)

@@ -17,7 +17,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             var import = Create<SharedDatabaseImport>();
             Pass(Create<SharedDatabaseExport>());
             Pass(import);
-            Assert.Contains("Mine.exe", File.ReadAllText(Own));
+            Assert.Contains("Mine.cmd", File.ReadAllText(Own));
             Assert.Equal("OTHER Other", Shared);
             Assert.Contains("Other.exe", Value("select Definition from SharedPackages"));
 
@@ -94,6 +94,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         {
             Current.Path = Directory.CreateDirectory(Folder + "/shared").FullName;
             Sql("insert into PackageDefinitions (Timeout) values (5); insert into PackageSteps (PackageDefinitionId, Position, File) values (last_insert_rowid(), 1, @0 || '.exe');"
+                + "insert into PackageSteps (PackageDefinitionId, Position, File) select PackageDefinitionId, 2, @0 || '.cmd' from PackageSteps where PackageStepId = last_insert_rowid();"
                 + "insert into Packages (Name, PackageDefinitionId, IsShared) select @0, max(PackageDefinitionId), 1 from PackageDefinitions", name);
         }
     }

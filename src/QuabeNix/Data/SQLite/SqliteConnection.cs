@@ -97,9 +97,9 @@ namespace QuabeNix.Data.SQLite
             Run(() =>
             {
                 using (var command = Command(sql, args))
-                using (var reader = command.ExecuteReader())
+                using (var adapter = new SqliteDataAdapter(command))
                 {
-                    table.Load(reader);
+                    adapter.Fill(table);
                 }
                 return 0;
             });

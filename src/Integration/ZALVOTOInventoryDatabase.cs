@@ -48,13 +48,13 @@ namespace QuabeNix.ZALVOTODeploy.Integration
         }
 
         /// <summary>
-        /// Those last seen online at or after the time.
+        /// Those that came online at or after the time.
         /// </summary>
         public IEnumerable<OnlineComputer> GetOnlineComputers(DateTime since)
         {
             using (var connection = Connect())
             {
-                return connection.Query("select HostName from Computers where LastOnline >= @0", since).Select(row => new OnlineComputer(row.Get<string>("HostName"))).ToList();
+                return connection.Query("select HostName from Computers where CameOnline >= @0", since).Select(row => new OnlineComputer(row.Get<string>("HostName"))).ToList();
             }
         }
 

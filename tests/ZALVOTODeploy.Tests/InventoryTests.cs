@@ -65,7 +65,11 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             var heartbeat = Create<StartHeartbeatScheduledDeployments>();
             Online("localhost");
             Pass(heartbeat);
+            Sql("update Computers set LastOnline = @0", DateTime.Now);
+            Pass(heartbeat);
+            Assert.Equal("localhost", Value("select group_concat(Name) from DeploymentComputers"));
             Online("127.0.0.1");
+            Online("localhost");
             Sql("alter table Computers rename to Gone");
             Pass(heartbeat);
             Sql("alter table Gone rename to Computers");
@@ -73,7 +77,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             RunAll();
             Pass(Create<DeploymentScan>());
             Pass(refresh);
-            Assert.Equal("127.0.0.1 4,localhost 4", Value("select group_concat(HostName || ' ' || ScanProfileId) from (select * from ScanRequests order by 2)"));
+            Assert.Equal("127.0.0.1 4,localhost 4,localhost 4", Value("select group_concat(HostName || ' ' || ScanProfileId) from (select * from ScanRequests order by 2)"));
             Assert.Equal(sent, Value("select group_concat(HostName) from (select * from RefreshRequests order by 2)"));
         }
 
@@ -89,7 +93,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
 
         private void Online(string name)
         {
-            Sql("insert or replace into Computers values (@0, @1)", name, DateTime.Now);
+            Sql("insert or replace into Computers values (@0, @1, @1)", name, DateTime.Now);
         }
     }
 }

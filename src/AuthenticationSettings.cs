@@ -20,7 +20,6 @@ namespace QuabeNix.ZALVOTODeploy
         public RunAsMode RunAs
         {
             get { return Get(RunAsSetting); }
-            set { Set(RunAsSetting, value); }
         }
     }
 }

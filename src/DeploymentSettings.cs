@@ -31,7 +31,6 @@ namespace QuabeNix.ZALVOTODeploy
         public int CleanupDays
         {
             get { return Get(CleanupDaysSetting); }
-            set { Set(CleanupDaysSetting, value); }
         }
 
         /// <summary>
@@ -40,31 +39,26 @@ namespace QuabeNix.ZALVOTODeploy
         public int ComputerTimeout
         {
             get { return Get(ComputerTimeoutSetting); }
-            set { Set(ComputerTimeoutSetting, value); }
         }
 
         public int MaxStepOutputSize
         {
             get { return Get(MaxStepOutputSizeSetting); }
-            set { Set(MaxStepOutputSizeSetting, value); }
         }
 
         public TimeSpan WaitForWakeOnline
         {
             get { return Get(WaitForWakeOnlineSetting); }
-            set { Set(WaitForWakeOnlineSetting, value); }
         }
 
         public bool ScanAfterDeployment
         {
             get { return Get(ScanAfterDeploymentSetting); }
-            set { Set(ScanAfterDeploymentSetting, value); }
         }
 
         public ScanProfileId InventoryScanProfileId
         {
             get { return Get(InventoryScanProfileIdSetting); }
-            set { Set(InventoryScanProfileIdSetting, value); }
         }
     }
 }

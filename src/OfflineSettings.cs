@@ -24,7 +24,6 @@ namespace QuabeNix.ZALVOTODeploy
         public bool UsePing
         {
             get { return Get(UsePingSetting); }
-            set { Set(UsePingSetting, value); }
         }
 
         /// <summary>
@@ -33,13 +32,11 @@ namespace QuabeNix.ZALVOTODeploy
         public bool TryWol
         {
             get { return Get(TryWolSetting); }
-            set { Set(TryWolSetting, value); }
         }
 
         public int RetryQueueDays
         {
             get { return Get(RetryQueueDaysSetting); }
-            set { Set(RetryQueueDaysSetting, value); }
         }
     }
 }

@@ -30,25 +30,21 @@ namespace QuabeNix.ZALVOTODeploy
         public int MaxServerThreads
         {
             get { return Get(MaxServerThreadsSetting); }
-            set { Set(MaxServerThreadsSetting, value); }
         }
 
         public int MaxDeploymentThreads
         {
             get { return Get(MaxDeploymentThreadsSetting); }
-            set { Set(MaxDeploymentThreadsSetting, value); }
         }
 
         public bool TestMultipleAddressesEnabled
         {
             get { return Get(TestMultipleAddressesEnabledSetting); }
-            set { Set(TestMultipleAddressesEnabledSetting, value); }
         }
 
         public int BandwidthLimitPercent
         {
             get { return Get(BandwidthLimitPercentSetting); }
-            set { Set(BandwidthLimitPercentSetting, value); }
         }
 
         /// <summary>
@@ -57,7 +53,6 @@ namespace QuabeNix.ZALVOTODeploy
         public CopyMode ActualCopyMode
         {
             get { return Get(ActualCopyModeSetting); }
-            set { Set(ActualCopyModeSetting, value); }
         }
     }
 }

@@ -24,7 +24,6 @@ namespace QuabeNix.ZALVOTODeploy
         public string WorkingFolder
         {
             get { return Get(WorkingFolderSetting); }
-            set { Set(WorkingFolderSetting, value); }
         }
 
         public void Initialize(RemoteRunnerSettings settings)

@@ -40,7 +40,7 @@ namespace QuabeNix.ZALVOTODeploy.Integration
 
         public string HostName { get { return Get(HostNameSetting); } set { Set(HostNameSetting, value); } }
         public int Port { get { return Get(PortSetting); } set { Set(PortSetting, value); } }
-        public bool UseSSL { get { return Get(UseSSLSetting); } set { Set(UseSSLSetting, value); } }
+        public bool UseSSL { get { return Get(UseSSLSetting); } }
         public string UserName { get { return Get(UserNameSetting); } set { Set(UserNameSetting, value); } }
         public string Password { get { return Get(PasswordSetting); } set { Set(PasswordSetting, value); } }
         public bool IsEnabled { get { return Get(IsEnabledSetting); } set { Set(IsEnabledSetting, value); } }

@@ -23,7 +23,7 @@ namespace QuabeNix.ZALVOTODeploy.Library
         }
 
         public string ServerAddress { get { return Get(ServerAddressSetting); } set { Set(ServerAddressSetting, value); } }
-        public TimeSpan ApprovalDelay { get { return Get(ApprovalDelaySetting); } set { Set(ApprovalDelaySetting, value); } }
+        public TimeSpan ApprovalDelay { get { return Get(ApprovalDelaySetting); } }
         public Error UpdateError { get { return Get(UpdateErrorSetting); } set { Set(UpdateErrorSetting, value); } }
         public bool ConsolePerformUpdate { get { return Get(ConsolePerformUpdateSetting); } set { Set(ConsolePerformUpdateSetting, value); } }
         public Error AutoDeployApprovalError { get { return Get(AutoDeployApprovalErrorSetting); } set { Set(AutoDeployApprovalErrorSetting, value); } }

@@ -80,7 +80,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         [Fact]
         public void LongOutputGoesToAFileThatCleanupRemovesWithItsRow()
         {
-            DeploymentSettings.Current.CleanupDays = 1;
+            WriteSetting(DeploymentSettings.CleanupDaysSetting, 1);
             var deployment = Queue(Package("echo one; echo two"), "localhost");
             RunAll();
             var file = Path.Combine(DeploymentComputerStepDataManager.Current.OutputFolder, Value("select OutputFile from DeploymentComputerSteps"));
@@ -142,8 +142,8 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         public void ThreadLimitsAndOneComputerPerTarget()
         {
             License(AALicenseMode.Pro);
-            PerformanceSettings.Current.MaxServerThreads = 2;
-            PerformanceSettings.Current.MaxDeploymentThreads = 1;
+            WriteSetting(PerformanceSettings.MaxServerThreadsSetting, 2);
+            WriteSetting(PerformanceSettings.MaxDeploymentThreadsSetting, 1);
             var definition = Package("sleep 1");
             Queue(definition, "localhost", Host);
             Queue(definition, "localhost", "127.0.0.1");
@@ -194,7 +194,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         public void AWakeEndedBeforeDeploymentRunSawItDoesNotHoldTheTarget()
         {
             License(AALicenseMode.Pro);
-            OfflineSettings.Current.TryWol = true;
+            WriteSetting(OfflineSettings.TryWolSetting, true);
             var name = Guid.NewGuid() + ".invalid";
             var deployment = Queue(Package("echo hello"), name);
             Pass(Create<DeploymentStart>());

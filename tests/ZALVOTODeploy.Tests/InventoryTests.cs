@@ -30,8 +30,8 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         public void WakeEndsOnTimeoutOrAbort(string version, int wait, string expected)
         {
             Register(version);
-            OfflineSettings.Current.TryWol = true;
-            DeploymentSettings.Current.WaitForWakeOnline = TimeSpan.FromSeconds(wait);
+            WriteSetting(OfflineSettings.TryWolSetting, true);
+            WriteSetting(DeploymentSettings.WaitForWakeOnlineSetting, TimeSpan.FromSeconds(wait));
             Queue(Package("true"), "localhost", "no.invalid");
             var wol = Create<WolThread>();
             var waiting = false;

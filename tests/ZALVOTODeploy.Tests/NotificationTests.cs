@@ -22,9 +22,8 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             License(AALicenseMode.Pro);
             _sink.Start();
             new Thread(Serve) { IsBackground = true }.Start();
-            var settings = MailServerSettings.Current;
-            settings.Host = "127.0.0.1:" + ((IPEndPoint) _sink.LocalEndpoint).Port;
-            settings.Sender = "s@x.org";
+            WriteSetting(MailServerSettings.HostSetting, "127.0.0.1:" + ((IPEndPoint) _sink.LocalEndpoint).Port);
+            WriteSetting(MailServerSettings.SenderSetting, "s@x.org");
             Sql("insert into PackageDefinitions default values");
             Sql("insert into DetailReportDefinitions (Recipients, CcRecipients, Subject, EmailBody, FileFormat) values ('a@x.org, b@x.org', 'c@x.org', 'Done', 'Status $(RunningDeployment:Status) $(runningdeployment:successrate) <b>', 'Csv')");
         }
@@ -52,11 +51,10 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Assert.True(Notify("a", "b", "c!"));
             Sql("create trigger Retry after insert on Deployments begin update Deployments set IsRetryDeployment = 1; end");
             Assert.False(Notify("a!", "b", "c!"));
-            var settings = MailServerSettings.Current;
-            settings.SendDeploymentNotificationMode = SendDeploymentNotificationMode.DoNotSend;
+            WriteSetting(MailServerSettings.SendDeploymentNotificationModeSetting, SendDeploymentNotificationMode.DoNotSend);
             Assert.False(Notify("d!"));
-            settings.SendDeploymentNotificationMode = SendDeploymentNotificationMode.Always;
-            settings.Host = null;
+            WriteSetting(MailServerSettings.SendDeploymentNotificationModeSetting, SendDeploymentNotificationMode.Always);
+            WriteSetting(MailServerSettings.HostSetting, null);
             Assert.False(Notify("d!"));
         }
 

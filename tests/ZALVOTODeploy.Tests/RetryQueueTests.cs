@@ -47,7 +47,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         public void TheSmallerThreadLimitQueuesTheRest()
         {
             License(AALicenseMode.Enterprise);
-            PerformanceSettings.Current.MaxDeploymentThreads = 1;
+            WriteSetting(PerformanceSettings.MaxDeploymentThreadsSetting, 1);
             Queue("localhost", 5);
             Queue("127.0.0.1", 5);
             using (var connection = DatabaseManager.Current.Connect())

@@ -52,6 +52,14 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             }
         }
 
+        /// <summary>
+        /// Writes a setting's row, as the console does.
+        /// </summary>
+        public static void WriteSetting<T>(Setting<T> setting, T value)
+        {
+            Sql("insert or replace into Settings (Name, Value) values (@0, @1)", setting.Key, value);
+        }
+
         public static List<DataRow> Rows(string sql, params object[] args)
         {
             using (var connection = DatabaseManager.Current.Connect())

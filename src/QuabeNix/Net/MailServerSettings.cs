@@ -38,37 +38,31 @@ namespace QuabeNix.Net
         public string Host
         {
             get { return Get(HostSetting); }
-            set { Set(HostSetting, value); }
         }
 
         public bool EnableSSL
         {
             get { return Get(EnableSSLSetting); }
-            set { Set(EnableSSLSetting, value); }
         }
 
         public string User
         {
             get { return Get(UserSetting); }
-            set { Set(UserSetting, value); }
         }
 
         public string Password
         {
             get { return Get(PasswordSetting); }
-            set { Set(PasswordSetting, value); }
         }
 
         public string Sender
         {
             get { return Get(SenderSetting); }
-            set { Set(SenderSetting, value); }
         }
 
         public SendDeploymentNotificationMode SendDeploymentNotificationMode
         {
             get { return Get(SendDeploymentNotificationModeSetting); }
-            set { Set(SendDeploymentNotificationModeSetting, value); }
         }
     }
 }

@@ -19,7 +19,6 @@ namespace QuabeNix.Preferences
         public bool IsInColor
         {
             get { return Get(IsInColorSetting); }
-            set { Set(IsInColorSetting, value); }
         }
     }
 }

@@ -9,8 +9,7 @@ namespace QuabeNix.ZALVOTODeploy.Sharing
 {
     /// <summary>
     /// Writes each shared package's Name and Definition (its PackageDefinitions row joined to its
-    /// PackageSteps rows, as XML) to "MACHINE.xml" in the folder, when they change; a console that
-    /// doesn't share has no file.
+    /// PackageSteps rows, as XML) to "MACHINE.xml" in the folder, when they change.
     /// </summary>
     public sealed class SharedDatabaseExporter
     {
@@ -24,7 +23,7 @@ namespace QuabeNix.ZALVOTODeploy.Sharing
             var file = Path.Combine(folder, Environment.MachineName + ".xml");
             using (var connection = DatabaseManager.Current.Connect())
             {
-                var packages = SharingSettings.Current.IsSharing ? connection.Query("select Name, PackageDefinitionId, '' as Definition from Packages where IsShared = 1 order by Name") : new List<DataRow>();
+                var packages = connection.Query("select Name, PackageDefinitionId, '' as Definition from Packages where IsShared = 1 order by Name");
                 foreach (var package in packages)
                 {
                     package["Definition"] = ToXml(connection.Query("select * from PackageDefinitions left join PackageSteps using (PackageDefinitionId) where PackageDefinitionId = @0 order by Position", package["PackageDefinitionId"]), "Definition");

@@ -28,9 +28,6 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             File.Delete(other);
             Pass(import);
             Assert.Null(Shared);
-            Current.IsSharing = false;
-            new SharedDatabaseExporter().Export();
-            Assert.False(File.Exists(Own));
         }
 
         [Fact]

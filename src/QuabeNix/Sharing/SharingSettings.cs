@@ -10,7 +10,6 @@ namespace QuabeNix.Sharing
     public sealed class SharingSettings : SettingsBase
     {
         public static readonly Setting<string> PathSetting = new Setting<string>(typeof(SharingSettings), "Path", "");
-        public static readonly Setting<bool> IsSharingSetting = new Setting<bool>(typeof(SharingSettings), "IsSharing", true);
         public static readonly Setting<bool> CanShareWithSelfSetting = new Setting<bool>(typeof(SharingSettings), "CanShareWithSelf", false);
         public static readonly Setting<bool> RequestFullRefreshSetting = new Setting<bool>(typeof(SharingSettings), "RequestFullRefresh", false);
         public static readonly Setting<Error> TestErrorSetting = new Setting<Error>(typeof(SharingSettings), "TestError", Error.Empty);
@@ -26,15 +25,6 @@ namespace QuabeNix.Sharing
         {
             get { return Get(PathSetting); }
             set { Set(PathSetting, value); }
-        }
-
-        /// <summary>
-        /// Whether this console shares its packages marked IsShared.
-        /// </summary>
-        public bool IsSharing
-        {
-            get { return Get(IsSharingSetting); }
-            set { Set(IsSharingSetting, value); }
         }
 
         public bool CanShareWithSelf

@@ -20,9 +20,7 @@ namespace QuabeNix.ZALVOTODeploy
 
         private DeploymentComputer(DataRow row)
         {
-            Id = row.Get<DeploymentComputerId>("DeploymentComputerId");
             Name = row.Get<string>("Name");
-            Stage = row.Get<string>("Stage").AsEnum(RunnerStage.Finished);
             Error = row.Get<Error>("Error");
             Started = row.Get<DateTime?>("Started");
             Ended = row.Get<DateTime?>("Ended");
@@ -38,11 +36,7 @@ namespace QuabeNix.ZALVOTODeploy
             get { return DeploymentComputerDataManager.Current.Updated; }
         }
 
-        public DeploymentComputerId Id { get; private set; }
-
         public string Name { get; private set; }
-
-        public RunnerStage Stage { get; private set; }
 
         public Error Error { get; private set; }
 

@@ -5,8 +5,10 @@ create table Stats (StatsId integer primary key, Kind text not null, Time dateti
 create table Credentials (UserId integer primary key, UserName text not null, Password text, IsDefault boolean not null default 0);
 create table TargetFilters (TargetFilterId integer primary key, IsInclude boolean not null default 1, Pattern text not null);
 
--- Kind: Local (made in the console), Library (from the package library) or AutoDeploy (the local copy of an approved library version)
-create table Packages (PackageId integer primary key, Name text not null, Path text, PackageDefinitionId integer, RunAs text, Kind text not null default 'Local');
+-- Kind: Local (made in the console), Library (from the package library) or AutoDeploy (the local copy of an approved library version);
+-- PackageVersionId: the library version of a Library or AutoDeploy row
+create table Packages (PackageId integer primary key, Name text not null, Path text, PackageDefinitionId integer, RunAs text, Kind text not null default 'Local',
+  PackageVersionId integer, IsShared boolean not null default 0);
 create table PackageDefinitions (PackageDefinitionId integer primary key, Timeout integer, CopyMode text, ScanAfterDeployment boolean, InventoryScanProfileId integer);
 create table PackageSteps (PackageStepId integer primary key, PackageDefinitionId integer not null, Position integer not null, Type text not null default 'Install',
   Title text, IsEnabled boolean not null default 1, File text, Parameters text, SuccessCodes text not null default '0', NestedPackageId integer);
@@ -28,7 +30,9 @@ create table ScheduleComputers (ScheduleComputerId integer primary key, Schedule
 create table Schedules (ScheduleId integer primary key, Name text, LastError text);
 -- Kind: Once (at StartTime), Repeat (at StartTime and every Interval 'd.hh:mm:ss' after it) or Heartbeat (no time)
 create table ScheduleTriggers (ScheduleTriggerId integer primary key, ScheduleId integer not null, Kind text not null default 'Once', StartTime datetime, Interval text);
-create table SchedulePackages (SchedulePackageId integer primary key, ScheduleId integer not null, PackageId integer, Position integer not null default 0);
+-- Auto deploy: LibraryName; approval sets CurrentVersionId and PackageId (the AutoDeploy row)
+create table SchedulePackages (SchedulePackageId integer primary key, ScheduleId integer not null, PackageId integer, Position integer not null default 0,
+  LibraryName text, CurrentVersionId integer);
 
 -- Notification mail
 -- The mail a finished deployment sends when its SendNotify names a row; recipient lists are separated by commas
@@ -37,23 +41,15 @@ create table DetailReportDefinitions (DetailReportDefinitionId integer primary k
   DoNotSendForRetryQueue boolean not null default 0, ComputerFilter text not null default 'All', ComputerSort text not null default 'None',
   ComputerSortAscending boolean not null default 1);
 
--- Inventory
-
 -- Retry queue
 create table RetryQueueComputers (RetryQueueComputerId integer primary key, Name text not null unique collate nocase, LastTry datetime);
 create table RetryQueuePackages (RetryQueuePackageId integer primary key, RetryQueueComputerId integer not null, PackageId integer, DeploymentId integer,
   Created datetime not null, IsRunning boolean not null default 0);
 
 -- Package library
-create table PackageVersions (PackageVersionId integer primary key, Name text not null, Version text not null, Released datetime not null, IsCurrent boolean not null default 0);
--- A version's Packages rows: Kind Library, and AutoDeploy once approved
-alter table Packages add column PackageVersionId integer;
--- Auto deploy: LibraryName; approval sets CurrentVersionId and PackageId (the AutoDeploy row)
-alter table SchedulePackages add column LibraryName text;
-alter table SchedulePackages add column CurrentVersionId integer;
+create table PackageVersions (PackageVersionId integer primary key, Name text not null, Version text not null, Released datetime not null);
 
 -- Shared packages
-alter table Packages add column IsShared boolean not null default 0;
 -- Source: the console's file; Modified: its last write time (ticks)
 create table SharedPackages (SharedPackageId integer primary key, Source text not null, Modified integer not null, Name text not null, Definition text);
 

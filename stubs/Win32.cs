@@ -6,9 +6,7 @@ namespace QuabeNix
     {
         public enum ResourceType
         {
-            Any,
-            Disk,
-            Print
+            Any
         }
 
         public sealed class NetResource

@@ -25,7 +25,6 @@ namespace QuabeNix.ZALVOTODeploy.Library
                 using (var connection = DatabaseManager.Current.Connect())
                 using (var transaction = connection.BeginTransaction())
                 {
-                    connection.Execute("update PackageVersions set IsCurrent = 0");
                     foreach (var item in catalog.Root.Elements())
                     {
                         var name = (string) item.Attribute("Name");
@@ -39,7 +38,6 @@ namespace QuabeNix.ZALVOTODeploy.Library
                             connection.Insert("Packages", "Name, Path, PackageDefinitionId, Kind, PackageVersionId", name + " " + version, @"Library\" + name, definitionId, "Library", versionId);
                             connection.Insert("PackageSteps", "PackageDefinitionId, Position, File, Parameters, SuccessCodes", definitionId, 1, (string) item.Attribute("File"), (string) item.Attribute("Parameters"), (string) item.Attribute("SuccessCodes"));
                         }
-                        connection.Execute("update PackageVersions set IsCurrent = 1 where Name = @0 and Version = @1", name, version);
                     }
                     transaction.Commit();
                 }

@@ -29,15 +29,12 @@ namespace QuabeNix.ZALVOTODeploy.Packages
 
         private PackageDefinition(DataRow row, List<PackageStep> steps)
         {
-            Id = row.Get<PackageDefinitionId>("PackageDefinitionId");
             Timeout = row.Get<int?>("Timeout");
             CopyMode = row.Get<CopyMode?>("CopyMode");
             ScanAfterDeployment = row.Get<bool?>("ScanAfterDeployment");
             InventoryScanProfileId = row.Get<ScanProfileId>("InventoryScanProfileId");
             _steps = steps;
         }
-
-        public PackageDefinitionId Id { get; private set; }
 
         public int? Timeout { get; private set; }
 

@@ -22,13 +22,12 @@ namespace QuabeNix
         }
 
         /// <summary>
-        /// Replaces the characters a Windows file name can't hold with "_". With replaceSeparators
-        /// false the name is a path: its separators stay, a backslash as this platform's separator
-        /// (Notification builds its paths with backslashes).
+        /// Replaces the characters a Windows path can't hold with "_"; its separators stay, a
+        /// backslash as this platform's separator (Notification builds its paths with backslashes).
         /// </summary>
         public static string MakeSafeFileName(string fileName, bool replaceSeparators)
         {
-            var safe = Regex.Replace(fileName, replaceSeparators ? @"[\x00-\x1f""*:<>?|\\/]" : @"[\x00-\x1f""*:<>?|]", "_");
+            var safe = Regex.Replace(fileName, @"[\x00-\x1f""*:<>?|]", "_");
             return safe.Replace('\\', Path.DirectorySeparatorChar);
         }
 

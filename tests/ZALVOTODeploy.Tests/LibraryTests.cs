@@ -46,7 +46,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Assert.True(Settings.UpdateError.IsEmpty);
             Serve("Viewer 5 0", "Editor 2 0");
             Pass(thread);
-            Assert.Equal("Viewer5,Editor2", Value("select group_concat(Name || Version) from PackageVersions where IsCurrent"));
+            Assert.Equal(3, PackageDataManager.Current.GetCountLibrary());
             _server.Kill();
             _server.WaitForExit();
             Pass(thread);

@@ -18,7 +18,12 @@ namespace QuabeNix.ZALVOTODeploy
 
         private string _expandedPath = string.Empty;
 
-        public static RepositorySettings Current { get; } = new RepositorySettings();
+        private static readonly RepositorySettings _current = new RepositorySettings();
+
+        public static RepositorySettings Current
+        {
+            get { return _current; }
+        }
 
         public static PropertyInfo ExpandedPathProperty
         {

@@ -17,7 +17,12 @@ namespace QuabeNix.ZALVOTODeploy.Packages
     /// </summary>
     public sealed class FileDetail
     {
-        public static Publisher<FileDetailId> Inserted { get; } = new Publisher<FileDetailId>();
+        private static readonly Publisher<FileDetailId> _inserted = new Publisher<FileDetailId>();
+
+        public static Publisher<FileDetailId> Inserted
+        {
+            get { return _inserted; }
+        }
 
         public FileDetailId Id { get; private set; }
 

@@ -9,7 +9,12 @@ namespace QuabeNix.ZALVOTODeploy.Packages
     /// </summary>
     public sealed class FileDetailDataManager
     {
-        public static FileDetailDataManager Current { get; } = new FileDetailDataManager();
+        private static readonly FileDetailDataManager _current = new FileDetailDataManager();
+
+        public static FileDetailDataManager Current
+        {
+            get { return _current; }
+        }
 
         public void RequestRefreshAllExists()
         {

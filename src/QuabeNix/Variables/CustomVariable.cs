@@ -11,9 +11,18 @@ namespace QuabeNix.Variables
     /// </summary>
     public sealed class CustomVariable
     {
-        public static Publisher<CustomVariableId> Inserted { get; } = new Publisher<CustomVariableId>();
+        private static readonly Publisher<CustomVariableId> _inserted = new Publisher<CustomVariableId>();
+        private static readonly Publisher<CustomVariableId> _updated = new Publisher<CustomVariableId>();
 
-        public static Publisher<CustomVariableId> Updated { get; } = new Publisher<CustomVariableId>();
+        public static Publisher<CustomVariableId> Inserted
+        {
+            get { return _inserted; }
+        }
+
+        public static Publisher<CustomVariableId> Updated
+        {
+            get { return _updated; }
+        }
 
         public string Name { get; private set; }
 

@@ -11,9 +11,18 @@ namespace QuabeNix.Variables
     /// </summary>
     public sealed class SystemVariable
     {
-        public static Publisher<SystemVariableId> Inserted { get; } = new Publisher<SystemVariableId>();
+        private static readonly Publisher<SystemVariableId> _inserted = new Publisher<SystemVariableId>();
+        private static readonly Publisher<SystemVariableId> _updated = new Publisher<SystemVariableId>();
 
-        public static Publisher<SystemVariableId> Updated { get; } = new Publisher<SystemVariableId>();
+        public static Publisher<SystemVariableId> Inserted
+        {
+            get { return _inserted; }
+        }
+
+        public static Publisher<SystemVariableId> Updated
+        {
+            get { return _updated; }
+        }
 
         public string Name { get; private set; }
 

@@ -161,9 +161,13 @@ namespace QuabeNix.Data.SQLite
             {
                 return action();
             }
-            catch (SqliteException ex) when (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+            catch (SqliteException ex)
             {
-                throw new SqliteBusyException(ex);
+                if (ex.ErrorCode == SQLiteErrorCode.Busy || ex.ErrorCode == SQLiteErrorCode.Locked)
+                {
+                    throw new SqliteBusyException(ex);
+                }
+                throw;
             }
         }
     }

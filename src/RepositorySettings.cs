@@ -16,9 +16,9 @@ namespace QuabeNix.ZALVOTODeploy
         public static readonly Setting<bool> IsTestingSetting = new Setting<bool>(typeof(RepositorySettings), "IsTesting", false);
         public static readonly Setting<Error> TestErrorSetting = new Setting<Error>(typeof(RepositorySettings), "TestError", Error.Empty);
 
-        private string _expandedPath = string.Empty;
-
         private static readonly RepositorySettings _current = new RepositorySettings();
+
+        private string _expandedPath = string.Empty;
 
         public static RepositorySettings Current
         {

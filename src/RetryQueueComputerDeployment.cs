@@ -1,4 +1,3 @@
-using QuabeNix.Net;
 using QuabeNix.Remote;
 
 namespace QuabeNix.ZALVOTODeploy
@@ -15,13 +14,6 @@ namespace QuabeNix.ZALVOTODeploy
             var settings = new RemoteRunnerSettings(DeploymentSettings.TargetServiceName, "Retry queue");
             settings.ComputerName = RetryQueueComputer.Open(package.RetryQueueComputerId).Name;
             Runner = new RemoteRunner(settings);
-            Runner.Starting += (sender, e) =>
-            {
-                if (!Network.TryPing(Runner.ComputerName, 2000))
-                {
-                    throw new OfflinePolicyException();
-                }
-            };
         }
 
         public RetryQueuePackage RetryPackage { get; private set; }

@@ -31,7 +31,6 @@ namespace QuabeNix
             return safe.Replace('\\', Path.DirectorySeparatorChar);
         }
 
-
         public static bool IsUncSharePath(string path)
         {
             return GetServerShare(path) != null;

@@ -66,7 +66,6 @@ namespace DevExpress.XtraReports.UI
             Export(path);
         }
 
-
         public void Dispose()
         {
         }

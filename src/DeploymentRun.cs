@@ -49,11 +49,13 @@ namespace QuabeNix.ZALVOTODeploy
 
         private void RemoveFinished()
         {
+            // A deployment finishes only once none of its computers is alive, also when none of
+            // them ever ran; it is taken before the finished computers, so all of its computers
+            // leave the running set with it. Notification is queued and the deployment is dropped
+            // once.
+            var deployments = _deployments.Where(item => !item.IsAlive).ToList();
             var finished = _runningComputers.Values.Where(item => !item.IsAlive).ToList();
             finished.ForEach(item => _runningComputers.Remove(item.Target));
-            // A deployment finishes only once none of its computers is alive. Notification is
-            // queued and the deployment is dropped once.
-            var deployments = finished.Select(item => item.Deployment).Where(item => !item.IsAlive).ToHashSet();
             foreach (var deployment in deployments)
             {
                 deployment.Finish();
@@ -125,9 +127,15 @@ namespace QuabeNix.ZALVOTODeploy
                 if (_wakingComputers.Keys.Contains(computer.Target)) continue;
                 if (_runningComputers.Values.Count(item => item.Deployment == computer.Deployment) >= deploymentMax) continue;
                 // Removed from the queue before the abort check, so computers of aborting
-                // deployments are discarded without starting.
+                // deployments, or aborted while queued, are discarded without starting. The
+                // update sees an abort written since the deployment was last updated.
                 _queuedComputers[computer.Target].Remove(computer);
-                if (computer.Deployment.Status == DeploymentStatus.Aborting) continue;
+                computer.Deployment.Update();
+                if (computer.Deployment.Status == DeploymentStatus.Aborting || !computer.IsAlive)
+                {
+                    computer.Abort();
+                    continue;
+                }
                 computer.Start();
                 _runningComputers[computer.Target] = computer;
                 if (_runningComputers.Count >= serverMax) break;

@@ -178,16 +178,19 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         [Fact]
         public void FinishedWrittenFromOutsideAbortsTheComputers()
         {
+            var marker = Path.Combine(Folder, "ran");
             var deployment = Queue(Package("sleep 30"), "localhost");
+            Queue(Package("touch " + marker), "localhost");
             Pass(Create<DeploymentStart>());
             Pass(DeploymentRun.Current);
             Sql("update Deployments set Status = 'Finished'");
             WaitFor(() =>
             {
                 Pass(DeploymentRun.Current);
-                return Field("_runningComputers") == 0;
+                return Field("_runningComputers") == 0 && Field("_deployments") == 0;
             });
             Assert.Null(Computer(deployment, "localhost", "Ended"));
+            Assert.False(File.Exists(marker));
         }
 
         [Fact]

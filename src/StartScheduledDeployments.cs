@@ -75,8 +75,9 @@ namespace QuabeNix.ZALVOTODeploy
                 if(ProductLicense.Current.IsEnterpriseMode)
                 {
                     // Only in enterprise mode, where StartSchedule never adds entries, pending
-                    // packages are retried each pass once a current version exists.
-                    foreach(var schedulePackageId in PendingAutoDeploySchedules.Keys )
+                    // packages are retried each pass until a current version exists, then
+                    // deployed once and no longer pending.
+                    foreach(var schedulePackageId in PendingAutoDeploySchedules.Keys.ToList( ) )
                     {
                         try
                         {
@@ -89,6 +90,7 @@ namespace QuabeNix.ZALVOTODeploy
                                     StartAutoDeploySchedule(
                                         Schedule.Open(SchedulePackage.DataManager.GetScheduleId(schedulePackageId)),
                                         package);
+                                    PendingAutoDeploySchedules.Remove(schedulePackageId);
                                 }
                             }
                         }

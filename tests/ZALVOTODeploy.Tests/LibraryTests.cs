@@ -73,7 +73,7 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         }
 
         [Fact]
-        public void OutsideEnterpriseAutoDeployFailsTheScheduleAfter15Minutes()
+        public void OutsideEnterpriseAutoDeployFailsTheScheduleAfter15MinutesAndEnterpriseDeploysItOnce()
         {
             AddSchedule("Editor 1 5");
             Pass(Create<AutoDeployVersionApproval>());
@@ -84,6 +84,12 @@ namespace QuabeNix.ZALVOTODeploy.Tests
             Pending[1.AsRowId<SchedulePackageId>()] = DateTime.Now.AddMinutes(-15.1);
             PassDue(thread);
             Assert.EndsWith("package for Editor 1", Value("select LastError from Schedules"));
+            Sql("update ScheduleTriggers set StartTime = '2100-01-01'");
+            License(AALicenseMode.Enterprise);
+            thread = Create<StartScheduledDeployments>();
+            Pass(thread);
+            Pass(thread);
+            Assert.Equal("1", Value("select count(*) from Deployments"));
         }
 
         // "Name Version S": released the approval delay and S seconds ago

@@ -44,6 +44,8 @@ namespace QuabeNix.ZALVOTODeploy.Tests
                 }
                 waiting |= Value("select max(Stage = 'Offline') from DeploymentComputers") == "1";
             });
+            // An aborted wake is handed back here, so that no later test's deployment is written from it.
+            WaitFor(() => { Pass(wol); Pass(DeploymentRun.Current); return WolThread.GetPendingAndRunning().Count == 0; });
             Assert.Equal(expected, Value(@"select printf('%d %d %d', (select count(*) from WakeRequests), Ended > datetime(Started, '+3 seconds'),
                 Error like 'Off%') from DeploymentComputers where Name like 'no%'"));
         }

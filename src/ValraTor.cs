@@ -39,10 +39,13 @@ namespace QuabeNix.ZALVOTODeploy
             PerformanceSettings.Current.PropertyChanged.Published += CopyModeChanged;
             RepositorySettings.Current.PropertyChanged.Published += RepositorySettingsChanged;
             RepositoryWatcher.IncludeSubdirectories = true;
-            RepositoryWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
+            RepositoryWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName;
             RepositoryWatcher.Created += RepositoryFileChanged;
             RepositoryWatcher.Changed += RepositoryFileChanged;
             RepositoryWatcher.Deleted += RepositoryFileChanged;
+            // A rename queues the files beneath both the new and the old path.
+            RepositoryWatcher.Renamed += RepositoryFileChanged;
+            RepositoryWatcher.Renamed += (sender, e) => RepositoryFileChanged(sender, new FileSystemEventArgs(WatcherChangeTypes.Renamed, Path.GetDirectoryName(e.OldFullPath), Path.GetFileName(e.OldFullPath)));
             StartRepositoryWatcher();
             RepositoryExists = Directory.Exists(RepositorySettings.Current.ExpandedPath);
         }
@@ -242,7 +245,7 @@ namespace QuabeNix.ZALVOTODeploy
 
             // Every file whose expanded path starts with the changed path is queued, so an event
             // on a folder queues all files beneath it; these enqueues do not skip duplicates.
-            foreach (var detail in FileDetail.OpenAll())
+            foreach (var detail in FileDetail.OpenAll().Where(item => item != null))
             {
                 if (detail.ExpandedFilePath.StartsWithIgnoreCase(e.FullPath))
                 {

@@ -17,17 +17,25 @@ namespace QuabeNix.ZALVOTODeploy.Tests
         }
 
         [Fact]
-        public void RepositoryFileCreatedChangedDeleted()
+        public void RepositoryFileCreatedChangedRenamedDeleted()
         {
-            RepositorySettings.Current.Path = Directory.CreateDirectory(Folder + "/repo").FullName;
-            var file = Folder + "/repo/setup.sh";
-            Sql("insert into PackageSteps (PackageDefinitionId, Position, File) values (1, 1, '$(Repository)/setup.sh')");
+            RepositorySettings.Current.Path = Directory.CreateDirectory(Folder + "/repo/sub").Parent.FullName;
+            var file = Folder + "/repo/sub/setup.sh";
+            Sql("insert into PackageSteps (PackageDefinitionId, Position, File) values (1, 1, '$(Repository)/sub/setup.sh')");
             var thread = Create<FileDetailsRefresh>();
             Action<string> seen = state => WaitFor(() => { Pass(thread); return State() == state; }, 5);
             seen("0/");
             File.WriteAllText(file, "echo");
             seen("1/4");
+            File.Move(file, file + ".old");
+            seen("0/");
+            File.Move(file + ".old", file);
+            seen("1/4");
             File.AppendAllText(file, " hi");
+            seen("1/7");
+            Directory.Move(Folder + "/repo/sub", Folder + "/repo/gone");
+            seen("0/");
+            Directory.Move(Folder + "/repo/gone", Folder + "/repo/sub");
             seen("1/7");
             File.Delete(file);
             seen("0/");

@@ -60,9 +60,13 @@ namespace QuabeNix.ZALVOTODeploy
             {
                 var serverShare = FileSystem.GetServerShare(expandedFilePath);
 
-                if (!String.IsNullOrEmpty(serverShare) && !ShareDictionary.ContainsKey(serverShare))
+                // Locked, as FileDetailInserted may run on another thread than the share check.
+                lock (ShareDictionary)
                 {
-                    ShareDictionary[serverShare] = FileSystem.SafeDirectoryExists(serverShare);
+                    if (!String.IsNullOrEmpty(serverShare) && !ShareDictionary.ContainsKey(serverShare))
+                    {
+                        ShareDictionary[serverShare] = FileSystem.SafeDirectoryExists(serverShare);
+                    }
                 }
             }
         }
@@ -115,7 +119,12 @@ namespace QuabeNix.ZALVOTODeploy
 
                         // Keys are copied first because the loop writes back into ShareDictionary,
                         // and assigning while enumerating its live key collection would throw.
-                        var keys = new List<String>(ShareDictionary.Keys);
+                        List<String> keys;
+
+                        lock (ShareDictionary)
+                        {
+                            keys = new List<String>(ShareDictionary.Keys);
+                        }
 
                         foreach (var key in keys)
                         {
@@ -123,11 +132,14 @@ namespace QuabeNix.ZALVOTODeploy
 
                             var result = FileSystem.SafeDirectoryExists(key);
 
-                            if (result != ShareDictionary[key])
+                            lock (ShareDictionary)
                             {
-                                Log.Current.Debug("FileDetailsRefresh - Share {0} exists changed to {1}", key, result);
-                                FileDetailDataManager.RequestRefreshShareExists(key);
-                                ShareDictionary[key] = result;
+                                if (result != ShareDictionary[key])
+                                {
+                                    Log.Current.Debug("FileDetailsRefresh - Share {0} exists changed to {1}", key, result);
+                                    FileDetailDataManager.RequestRefreshShareExists(key);
+                                    ShareDictionary[key] = result;
+                                }
                             }
                         }
 

@@ -352,17 +352,29 @@ namespace QuabeNix.ZALVOTODeploy
         protected override void Execute()
         {
             var computers = GetQueued();
+            var refreshAll = _refreshAll;
 
             // Nothing is sent when no computers are queued and no full refresh was requested.
-            if (computers.IsEmpty() && !_refreshAll)
+            if (computers.IsEmpty() && !refreshAll)
             {
                 return;
             }
 
-            ZALVOTOInventoryDatabase.Current.NotifyRefreshDeployments(computers, _refreshAll);
-            // The flag is cleared only after the notify call returns, so if it throws the full
-            // refresh is tried again on the next pass.
+            // The flag is cleared before the notify call, so a full refresh requested while it runs
+            // is kept; if it throws, the computers and the full refresh are tried again on the next
+            // pass.
             _refreshAll = false;
+
+            try
+            {
+                ZALVOTOInventoryDatabase.Current.NotifyRefreshDeployments(computers, refreshAll);
+            }
+            catch
+            {
+                computers.ForEach(Enqueue);
+                _refreshAll |= refreshAll;
+                throw;
+            }
         }
 
         private static List<String> GetQueued()

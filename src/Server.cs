@@ -126,10 +126,11 @@ namespace QuabeNix.ZALVOTODeploy {
                         process.WaitForExit();
                         return false;
                     }
+                } else {
+                    // Reached when no reset is needed; clears the stamp so a later mismatch may reset
+                    // at once.
+                    Registry.SetValue(AppInfo.Executing.ProductRegistryPathLocalMachine, registryValueName, "");
                 }
-                // Reached when no reset is needed; clears the stamp so a later mismatch may reset
-                // at once.
-                Registry.SetValue(AppInfo.Executing.ProductRegistryPathLocalMachine, registryValueName, "");
             } catch (Exception ex) {
                 Log.Current.Error(ex);
             }

@@ -39,8 +39,7 @@ namespace QuabeNix.ZALVOTODeploy
 
       // Modes other than DoNotSend and Always fall through to the per-definition change check
       // below.
-      SendDeploymentNotificationMode sendDeploymentNotificationMode = MailServerSettings.Current.SendDeploymentNotificationMode;
-      switch (sendDeploymentNotificationMode) {
+      switch (MailServerSettings.Current.SendDeploymentNotificationMode) {
         case SendDeploymentNotificationMode.DoNotSend:
           return false;
 
@@ -48,9 +47,7 @@ namespace QuabeNix.ZALVOTODeploy
           return true;
       }
 
-      bool retryOnly = definition.SendOnlyOnChange;
-
-      if (!retryOnly) {
+      if (!definition.SendOnlyOnChange) {
         return true;
       }
       
@@ -79,13 +76,12 @@ namespace QuabeNix.ZALVOTODeploy
       } else {
         foreach (var thisComputer in deployment.OpenComputers().ToList()) {
           bool anyPreviousDeployments = false;
-          var computer = thisComputer;
           // Any earlier deployment that had a computer with the same name (case-insensitive)
           // counts, and a different failed state on any of them triggers a send. For example,
           // failed now but succeeded before sends; failed both times does not.
-          deployments.ForEach(item => item.OpenComputers().Where(item2 => item2.Name.EqualsIgnoreCase(computer.Name)).ForEach(item3 => {
+          deployments.ForEach(item => item.OpenComputers().Where(previous => previous.Name.EqualsIgnoreCase(thisComputer.Name)).ForEach(previous => {
             anyPreviousDeployments = true;
-            if (item3.IsFailed != thisComputer.IsFailed) {
+            if (previous.IsFailed != thisComputer.IsFailed) {
               sendExists = true;
             }
           }));
@@ -169,7 +165,7 @@ namespace QuabeNix.ZALVOTODeploy
     }
 
     [NotNull]
-    private static IEnumerable<DeploymentComputerViewModel> Getcomputers(DeploymentDetailReportNotificationDefinition deploymentReport, DeploymentViewModel deploymentViewModel)
+    private static IEnumerable<DeploymentComputerViewModel> GetComputers(DeploymentDetailReportNotificationDefinition deploymentReport, DeploymentViewModel deploymentViewModel)
     {
       var computers = deploymentViewModel.Model.OpenComputers().Select(item => new DeploymentComputerViewModel(deploymentViewModel, item)).ToList();
       
@@ -315,8 +311,7 @@ namespace QuabeNix.ZALVOTODeploy
       // The placeholder is escaped so that "$(" and ":" match literally. Matching ignores case,
       // and values are HTML-encoded because the body is sent as HTML.
       var regex = Regex.Escape("$({0})".FormatWith(name));
-      var result = Regex.Replace(message, regex, EncodeHtml(value.AsString()), RegexOptions.IgnoreCase);
-      return result;
+      return Regex.Replace(message, regex, EncodeHtml(value.AsString()), RegexOptions.IgnoreCase);
     }
 
     public static void SendNotification([NotNull] RunningDeployment deployment)
@@ -338,10 +333,10 @@ namespace QuabeNix.ZALVOTODeploy
         return;
       }
 
-      var reportViewModel = new DeploymentViewModel(deployment.Deployment, (IEnumerable<string>)null);
+      var reportViewModel = new DeploymentViewModel(deployment.Deployment, null);
 
       /*--------------- Computer filter ----------------*/
-      var computers = Getcomputers(deploymentReport, reportViewModel).ToList();
+      var computers = GetComputers(deploymentReport, reportViewModel).ToList();
 
       // No email is sent when the filter leaves no computers, for example a "Successful" filter on
       // a run where every computer failed.

@@ -18,8 +18,7 @@ namespace QuabeNix.ZALVOTODeploy
     {
       // The base thread polls every second; this limits actual runs to one per minute unless
       // ShortcutStart resets the timer.
-      var result = _lastExecute.Elapsed() > TimeSpan.FromMinutes(1);
-      return result;
+      return _lastExecute.Elapsed() > TimeSpan.FromMinutes(1);
     }
 
     protected override void Execute()

@@ -22,8 +22,7 @@ namespace QuabeNix.ZALVOTODeploy
         return 0;
       }
 
-      var result = CommandProcessor.Execute(args);
-      return result;
+      return CommandProcessor.Execute(args);
     }
 
     private static string[] ProcessLegacyArguments(IEnumerable<string> args)

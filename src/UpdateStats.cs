@@ -35,8 +35,7 @@ namespace QuabeNix.ZALVOTODeploy
                 IEnumerable<DataRow> results = DeploymentComputerDataManager.Current.GetOsStats();
                 foreach(DataRow row in results)
                 {
-                    ReflectObject refObj = row[ "Count" ].Reflect();
-                    int count = refObj.AsInt();
+                    int count = row[ "Count" ].Reflect().AsInt();
                     // Operating system groups with no computers are not recorded.
                     if(count > 0)
                     {

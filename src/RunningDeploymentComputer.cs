@@ -249,17 +249,17 @@ namespace QuabeNix.ZALVOTODeploy {
         /// from WNetAddConnection2 surfaces as a Win32Exception.
         /// </summary>
         private void Authenticate([NotNull] RemoteRunner runner) {
-            var descriptor = Deployment.Credentials;
+            var credentials = Deployment.Credentials;
             var resource = new Win32.NetResource {
                                                      ResourceType = Win32.ResourceType.Any,
                                                      LocalName = null,
                                                      RemoteName = "\\\\{0}\\IPC$".FormatWith(Network.MakeUncName(runner.ComputerName))
                                                  };
-            var userName = descriptor.UserName; // avoid changing user name case returned by credential manager
+            var userName = credentials.UserName; // avoid changing user name case returned by credential manager
             if (Network.IsLocalDomain(userName.ParseDomain())) {
                 userName = "{0}\\{1}".FormatWith("localhost", userName.ParseUserName());
             }
-            var result = Win32.WNetAddConnection2(resource, descriptor.Password.ToUnsecureString(), userName, 0x00000004);
+            var result = Win32.WNetAddConnection2(resource, credentials.Password.ToUnsecureString(), userName, 0x00000004);
             if (result != 0) {
                 throw new Win32Exception(result);
             }

@@ -5,12 +5,14 @@ namespace QuabeNix.ZALVOTODeploy
     /// <summary>
     /// A computer, by name; two instances with the same name, in any case, are the same target.
     /// </summary>
-    public sealed class TargetComputer : Target
+    public sealed class TargetComputer
     {
         public TargetComputer(string name)
-            : base(name)
         {
+            Name = name;
         }
+
+        public string Name { get; private set; }
 
         public override bool Equals(object obj)
         {

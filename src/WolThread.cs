@@ -75,7 +75,7 @@ namespace QuabeNix.ZALVOTODeploy
                     var target = pendingComputers.First();
                     pendingComputers.RemoveAt(0);
 
-                    threads[target] = QuabeNix.Threads.StartBackgroundThread(WakeComputer, target, "Wake Computer " + ((Target) target.Target).Name);
+                    threads[target] = QuabeNix.Threads.StartBackgroundThread(WakeComputer, target, "Wake Computer " + target.Target.Name);
                 }
 
                 Thread.Sleep(100);

@@ -1,4 +1,4 @@
-// Stand-in for the report library the first commit uses (DevExpress.XtraReports), which can't be
+// Stand-in for the report library of the deployment mail (DevExpress.XtraReports), which can't be
 // had here. A report is its rows of text; every export writes them into the file named, one
 // comma-separated line of quoted values per row, whatever the format.
 using System;

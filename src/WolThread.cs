@@ -72,10 +72,10 @@ namespace QuabeNix.ZALVOTODeploy
                     {
                         break;
                     }
-                    var target = pendingComputers.First();
+                    var computer = pendingComputers.First();
                     pendingComputers.RemoveAt(0);
 
-                    threads[target] = QuabeNix.Threads.StartBackgroundThread(WakeComputer, target, "Wake Computer " + target.Target.Name);
+                    threads[computer] = QuabeNix.Threads.StartBackgroundThread(WakeComputer, computer, "Wake Computer " + computer.Target.Name);
                 }
 
                 Thread.Sleep(100);
